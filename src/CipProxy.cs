@@ -139,14 +139,13 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
             else
             {
                 // Reports the P38 level plus one, capped at 100, with a result of 1 reported as 0;
-                // for example 0 gives 0, 49 gives 50 and 99 or more gives 100. The byte cast wraps
-                // a raw 255 to 0.
-                byte bl = (byte)(_cipP38.DviPortDigitalAnalogueBacklightLevel + 1);
+                // for example 0 gives 0, 49 gives 50 and 99 or more gives 100.
+                int bl = _cipP38.DviPortDigitalAnalogueBacklightLevel + 1;
                 if (bl > 100)
                     bl = 100;
                 if (bl == 1)
                     bl = 0;
-                return bl;
+                return (byte)bl;
             }
         }
 
@@ -360,12 +359,12 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
             {
                 // Uses the same offset, cap and zero rule as the combined port, for example 49
                 // gives 50.
-                byte bl = (byte)(_cipP38.DviPortDigitalOnlyBacklightLevel + 1);
+                int bl = _cipP38.DviPortDigitalOnlyBacklightLevel + 1;
                 if (bl > 100)
                     bl = 100;
                 if (bl == 1)
                     bl = 0;
-                return bl;
+                return (byte)bl;
             }
             else
                 return 0;

@@ -16,7 +16,7 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
         {
             if (controller8000i == null)
             {
-                throw new ArgumentNullException("controller800i");
+                throw new ArgumentNullException("controller8000i");
             }
             _controllerP38 = null;
             _controller8000i = controller8000i;
