@@ -144,7 +144,7 @@ namespace Torrimex.Navsuite.HardwareServiceInterface.Tests
             {
                 CipProxy controller = HardwareServiceHelper.CipController;
                 List<int> levels = new List<int>();
-                foreach (byte raw in new byte[] { 0, 49, 99, 255 })
+                foreach (byte raw in new byte[] { 0, 49, 100, 255 })
                 {
                     controller.SetScreenBacklightLevel(raw);
                     controller.SetScreenBacklightLevelDigitalOnly(raw);
