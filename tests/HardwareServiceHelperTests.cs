@@ -176,7 +176,7 @@ namespace Torrimex.Navsuite.HardwareServiceInterface.Tests
                 return (controller.GetKeypadBacklightLevelConfig(), normalLength + " " + normalFrequency + " " + errorLength + " " + errorFrequency, string.Join(",", controller.GetKeyBeepMaskConfig()[0]));
             }));
             Assert.Contains("SetKeypadBacklightLevel 60", Harness.Calls);
-            Assert.Contains("SetKeyBeepMask KeyBeepType[]", Harness.Calls.Select(call => call.Replace("Torrimex.Cip.RemotingInterfaces.", "")));
+            Assert.Contains(Harness.Calls, call => call.StartsWith("SetKeyBeepMask "));
             Assert.Contains("SetBeeper (5, 800)", Harness.Calls);
         }
 

@@ -47,7 +47,7 @@ namespace Torrimex.Navsuite.HardwareServiceInterface.Tests
                     UseShellExecute = false,
                     WorkingDirectory = Folder
                 });
-                while (!ServiceController.GetServices().Any(service => service.DisplayName == name && service.Status == ServiceControllerStatus.Running))
+                for (int tries = 0; tries < 100 && !ServiceController.GetServices().Any(service => service.DisplayName == name && service.Status == ServiceControllerStatus.Running); tries++)
                 {
                     Thread.Sleep(100);
                 }
