@@ -81,9 +81,9 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
 
         public static bool HardwareServiceRunning
         {
-            // The status is the value cached by the ServiceController at lookup time, since
-            // Refresh is never called here.
-            get { return (_HardwareServiceController != null
+            // The ServiceController caches its status until Refresh, so it is refreshed on each read.
+            get { _HardwareServiceController?.Refresh();
+                return (_HardwareServiceController != null
                 && _HardwareServiceController.Status == ServiceControllerStatus.Running); }
         }
 
@@ -216,6 +216,7 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
             {
                 if (_HardwareServiceController != null)
                 {
+                    _HardwareServiceController.Refresh();
                     switch (_HardwareServiceController.Status)
                     {
                         // A service still starting is waited on with no timeout, then given the

@@ -42,9 +42,15 @@ namespace Torrimex.Navsuite.HardwareServiceInterface.Tests
             Harness application = Harness.Start("8000i");
             Assert.True(application.Run(() => HardwareServiceHelper.HardwareServiceRunning));
             Harness.Use(null);
+            Assert.False(application.Run(() => HardwareServiceHelper.HardwareServiceRunning));
             Assert.False(application.Run(() => HardwareServiceHelper.CipController != null));
+            Harness stoppedAtStart = Harness.Start("8000i");
+            Assert.False(stoppedAtStart.Run(() => HardwareServiceHelper.HardwareServiceRunning));
             Harness.Use("8000i");
             Assert.True(application.Run(() => HardwareServiceHelper.CipController != null));
+            stoppedAtStart.Run(() => { HardwareServiceHelper.ExecuteHardwareServiceCommand(HardwareServiceControlCommands.MarshalControllers); return true; });
+            Assert.Contains("OnCustomCommand 129", Harness.Calls);
+            Assert.True(stoppedAtStart.Run(() => HardwareServiceHelper.CipController != null));
         }
 
         [Fact]

@@ -36,9 +36,14 @@ namespace System.ServiceProcess
         public string DisplayName { get; private set; }
 
         /// <summary>
-        /// Read when the services are listed, and kept until WaitForStatus reads it again.
+        /// Read when the services are listed, and kept until Refresh or WaitForStatus reads it again.
         /// </summary>
         public ServiceControllerStatus Status { get; private set; }
+
+        public void Refresh()
+        {
+            Status = ReadStatus();
+        }
 
         public static ServiceController[] GetServices()
         {
