@@ -178,9 +178,8 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
                 return _cip8000i.GetVoltage();
             else
             {
-                Voltage voltage;
                 VoltageList vl = _cipP38.Voltage;
-                voltage = new Voltage();
+                Voltage voltage = new Voltage();
                 // Volts are reported in hundredths, for example 3.3 V becomes 330; the cast
                 // truncates, and the 9 V rail is not measured on P38, so it is reported as 0.
                 voltage.V33 = (int)(vl.Voltage3p3 * 100);

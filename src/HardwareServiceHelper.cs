@@ -306,9 +306,7 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
 
         private static string CreateUrl(string uri)
         {
-            string url =
-                "ipc://HardwareService/" + uri;
-            return url;
+            return "ipc://HardwareService/" + uri;
         }
 
         /// <summary>
