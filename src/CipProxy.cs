@@ -15,14 +15,14 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
         private Welmelio.P38.Cip.RemotingInterfaces.ICipController _cipP38;
 
         public CipProxy(Torrimex.Cip.RemotingInterfaces.ICipController controller8000i)
-            : base((Torrimex.Cip.RemotingInterfaces.IController)controller8000i)
+            : base(controller8000i)
         {
             _cip8000i = controller8000i;
             _cipP38 = null;
         }
 
         public CipProxy(Welmelio.P38.Cip.RemotingInterfaces.ICipController controllerP38)
-            : base((Welmelio.P38.Cip.RemotingInterfaces.IController)controllerP38)
+            : base(controllerP38)
         {
             _cip8000i = null;
             _cipP38 = controllerP38;
@@ -328,7 +328,7 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
                 // Unknown is returned whenever no P38 controller is present.
                 MonitorConnected conn = CipProxy.MonitorConnected.Unknown;
                 if (_cipP38 != null)
-                    conn = (CipProxy.MonitorConnected)(int)_cipP38.DviPortDigitalAnalogueMonitorType;
+                    conn = (CipProxy.MonitorConnected)_cipP38.DviPortDigitalAnalogueMonitorType;
 
                 return conn;
             }
@@ -340,7 +340,7 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
             {
                 MonitorConnected conn = CipProxy.MonitorConnected.Unknown;
                 if (_cipP38 != null)
-                    conn = (CipProxy.MonitorConnected)(int)_cipP38.DviPortDigitalOnlyMonitorType;
+                    conn = (CipProxy.MonitorConnected)_cipP38.DviPortDigitalOnlyMonitorType;
 
                 return conn;
             }

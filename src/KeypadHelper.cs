@@ -16,7 +16,7 @@ namespace Torrimex.Navsuite.HardwareServiceInterface
 
                 // Any failure talking to the service counts as no keypad, so this property never
                 // throws.
-                try { return (controller.GetKeypads().Length == 0 ? false : true); }
+                try { return controller.GetKeypads().Length != 0; }
                 catch { return false; }
             }
         }
